@@ -141,13 +141,13 @@ namespace SoldeVex.Mobile.Element
             whereClauseCmd.Add(new WhereClause()
             {
                 FieldName = "StartDate",
-                Operator = WhereClauseOperator.LessOrEqual,
+                Operator = WhereClauseOperator.LesserThanOrEqual,
                 TargetValue = datetimeNow.ToString()
             });
             whereClauseCmd.Add(new WhereClause()
             {
                 FieldName = "EndDate",
-                Operator = WhereClauseOperator.GreaterOrEqual,
+                Operator = WhereClauseOperator.GreaterThanOrEqual,
                 TargetValue = datetimeNow.ToString()
             });
             // Active rows today for the employee decide the leave flag. Only the count is used.
@@ -1090,13 +1090,13 @@ namespace SoldeVex.Mobile.Element
             whereClauseCmd.Add(new WhereClause()
             {
                 FieldName = "StartDate",
-                Operator = WhereClauseOperator.LessOrEqual,
+                Operator = WhereClauseOperator.LesserThanOrEqual,
                 TargetValue = datetimeNow.ToString()
             });
             whereClauseCmd.Add(new WhereClause()
             {
                 FieldName = "EndDate",
-                Operator = WhereClauseOperator.GreaterOrEqual,
+                Operator = WhereClauseOperator.GreaterThanOrEqual,
                 TargetValue = datetimeNow.ToString()
             });
             var lstCMD = dbHelper.GetData("PHRPA0018", whereClauseCmd);

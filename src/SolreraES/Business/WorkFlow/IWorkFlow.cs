@@ -1,0 +1,7 @@
+namespace SoldeVex.SolreraES.Business.WorkFlow
+{
+    public interface IWorkFlow
+    {
+        UserLogin GetUserLogin(UserData user);
+    }
+}
