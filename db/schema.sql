@@ -1,5 +1,5 @@
--- The database that the library reads (T-SQL): its tables, with the columns the code reads.
--- Dates are yyyymmdd text.
+-- The database that the library reads (T-SQL): its tables, with the columns the code reads, and
+-- the stored procedures it runs. Dates are yyyymmdd text.
 
 -- System: table catalog, users, login tokens, files, parameters, messages, mobile menus
 CREATE TABLE STABLECATALOG (TableName VARCHAR(50), TableType VARCHAR(2), StoreTable VARCHAR(50))
@@ -28,13 +28,16 @@ CREATE TABLE PCMEPEMPAREA (EmployeeArea VARCHAR(10), EmployeeAreaDescription VAR
 CREATE TABLE PCMEPEMPOFF (EmployeeOffice VARCHAR(10), EmployeeOfficeDesc VARCHAR(100), StartDate VARCHAR(8), EndDate VARCHAR(8), LintangSelatan FLOAT, LintangUtara FLOAT)
 CREATE TABLE PHRPYPGRAD (PayrollGrade VARCHAR(10), PayrollGradeDescription VARCHAR(100))
 CREATE TABLE PHRPYPGCTRL (PayrollGroup VARCHAR(10), PayrollControlStatus VARCHAR(10))
+CREATE TABLE PHRPYRESULT (EmployeeID VARCHAR(18), PayPeriod VARCHAR(8), Running VARCHAR(4), PayType VARCHAR(8), WageType VARCHAR(8), WageTypeDesc VARCHAR(100), Amount FLOAT)
+CREATE TABLE PCMTRANSITEM (ItemType VARCHAR(20), ItemCode VARCHAR(20), ItemDescription VARCHAR(100))
 
--- Time: absence and quota types, attendance and day types, schedule calendar
+-- Time: absence and quota types, attendance and day types, schedule calendar, clock records
 CREATE TABLE PHRTMABSTYP (AbsenceType VARCHAR(8), AbsenceTypeDesc VARCHAR(100), StartDate VARCHAR(8), EndDate VARCHAR(8), AbsenceQuotaType VARCHAR(8), QuotaDeduction VARCHAR(1), LeaveQuota VARCHAR(20), OriginalQuotaVisible VARCHAR(20), RemainQuotaVisible VARCHAR(20))
 CREATE TABLE PHRTMQUOTYP (AbsenceQuotaType VARCHAR(8), AbsenceQuotaTypeDesc VARCHAR(100))
 CREATE TABLE PHRTMATTTYP (AttendanceType VARCHAR(8), AttendanceTypeDesc VARCHAR(100), StartDate VARCHAR(8), EndDate VARCHAR(8))
 CREATE TABLE PHRTMDAYTYP (DayType VARCHAR(8), DayTypeDescription VARCHAR(100), StartDate VARCHAR(8), EndDate VARCHAR(8), StartTime VARCHAR(5), EndTime VARCHAR(5), Flag VARCHAR(10))
 CREATE TABLE PHRTMWSCAL (WorkScheduleType VARCHAR(20), DateSpecified VARCHAR(8), DayType VARCHAR(8))
+CREATE TABLE PHRTMCLOCK (EmployeeID VARCHAR(18), ClockDate VARCHAR(8), ClockIn VARCHAR(5), ClockOut VARCHAR(5))
 
 -- Workflow definitions and forms
 CREATE TABLE PCMWFDEFBIZPROC (BizProcessID VARCHAR(20), BizProcessName VARCHAR(100), BizFlowID VARCHAR(20), Active VARCHAR(1))
@@ -60,4 +63,64 @@ CREATE TABLE PCMWFRUNBIZDATA (RegID INT, BizProcessID VARCHAR(20))
 CREATE TABLE PCMWFHISBIZDATA (RegID INT, BizProcessID VARCHAR(20))
 CREATE TABLE PCMWFRUNATTACHMENT (RegID INT, Sequence INT, FileName VARCHAR(200), IsPrivate VARCHAR(1))
 CREATE TABLE PCMWFRUNCOMMENT (RegID INT, Sequence INT, EmployeeIDApprover VARCHAR(18), Message VARCHAR(500), MessageIsPrivate VARCHAR(1))
+GO
+
+-- The rows of a reference table, its first column the key and its second the text.
+CREATE PROCEDURE dbo.GetComboBoxList @TableName NVARCHAR(128)
+AS
+EXEC('SELECT * FROM ' + QUOTENAME(@TableName))
+GO
+
+-- The transaction items of one type.
+CREATE PROCEDURE dbo.GetTransItemByItemType @itemType NVARCHAR(20)
+AS
+SELECT ItemType, ItemCode, ItemDescription
+FROM PCMTRANSITEM
+WHERE ItemType = @itemType
+ORDER BY ItemCode
+GO
+
+-- A quota-deducting leave from @SDate to @EDate: its WORK days on the employee's schedule, and
+-- the quota of its quota type whose deduction period holds @SDate.
+CREATE PROCEDURE dbo.WFLeaveBlockDetail @EmpId VARCHAR(18), @SDate VARCHAR(8), @EDate VARCHAR(8), @absenceType VARCHAR(8),
+    @regId VARCHAR(8), @langid VARCHAR(8), @leaveBlockList VARCHAR(8)
+AS
+BEGIN
+    DECLARE @taken INT = 0
+    SELECT @taken = COUNT(c.DateSpecified)
+    FROM PHRPA0025 md25, PHRTMWSCAL c
+    WHERE md25.EmployeeID = @EmpId AND md25.StartDate <= @SDate AND md25.EndDate >= @SDate
+        AND c.WorkScheduleType = md25.WorkScheduleType AND c.DateSpecified >= @SDate AND c.DateSpecified <= @EDate
+        AND (SELECT TOP(1) Flag FROM PHRTMDAYTYP dt WHERE dt.DayType = c.DayType) = 'WORK'
+    SELECT @taken TotalAbsenceTaken, typ.OriginalQuotaVisible, typ.RemainQuotaVisible,
+        quota.OriginalQuota, quota.RemainQuota, typ.AbsenceQuotaType,
+        quota.StartDate QuotaStartDate, quota.EndDate QuotaEndDate, quota.StartDeduction QuotaStDate, quota.EndDeduction QuotaEnDate,
+        '' QuotaSeq, quota.RemainQuota - @taken TotalRemainingQuota, @taken QuotaTaken, '' WarningType, '' WarningText
+    FROM PHRTMABSTYP typ
+        LEFT JOIN PHRPA0017 quota ON quota.EmployeeID = @EmpId AND quota.AbsenceQuotaType = typ.AbsenceQuotaType
+            AND quota.StartDeduction <= @SDate AND quota.EndDeduction >= @SDate
+    WHERE typ.AbsenceType = @absenceType
+END
+GO
+
+-- The payslip lines of one employee, period, run and pay type.
+CREATE PROCEDURE dbo.PRPTPYPAYSLIP @PayPeriod VARCHAR(8), @EmpID VARCHAR(18), @Running VARCHAR(4), @PayType VARCHAR(8)
+AS
+SELECT EmployeeID, PayPeriod, Running, PayType, WageType, WageTypeDesc, Amount
+FROM PHRPYRESULT
+WHERE EmployeeID = @EmpID AND PayPeriod = @PayPeriod AND Running = @Running AND PayType = @PayType
+ORDER BY WageType
+GO
+
+-- Each scheduled day of the employee in @Period (yyyymm), with its day type and clock times.
+CREATE PROCEDURE dbo.GETTIMESHEETMOBILE @Period VARCHAR(6), @EmployeeID VARCHAR(18)
+AS
+SELECT cal.DateSpecified AS [Date], cal.DayType, typ.DayTypeDescription, clock.ClockIn, clock.ClockOut
+FROM PHRPA0025 md25
+    JOIN PHRTMWSCAL cal ON cal.WorkScheduleType = md25.WorkScheduleType
+        AND cal.DateSpecified >= md25.StartDate AND cal.DateSpecified <= md25.EndDate
+    LEFT JOIN PHRTMDAYTYP typ ON typ.DayType = cal.DayType
+    LEFT JOIN PHRTMCLOCK clock ON clock.EmployeeID = md25.EmployeeID AND clock.ClockDate = cal.DateSpecified
+WHERE md25.EmployeeID = @EmployeeID AND SUBSTRING(cal.DateSpecified, 1, 6) = @Period
+ORDER BY cal.DateSpecified
 GO
