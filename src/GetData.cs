@@ -104,10 +104,6 @@ namespace SoldeVex.Mobile.Element
                 var _result = SoldeVex.SolreraES.Data.Core.StoreData.Instance.LoadDataSource(storeTable, objparams, Token, ref query);
                 TotalCount = _result.Count();
                 result = _result.ToList();
-                if (_result.Count() > 0)
-                {
-                    result = _result.Skip(start).Take(limit).ToList();
-                }
             }
             TotalCount = result.Count();
             if (result.Count() > 0)
