@@ -1,0 +1,17 @@
+-- Sample data for the example: Ann (user ann, employee E1, login token tok-ann), her profile,
+-- the ESS menu, and a leave request of Bob (E2) waiting in Ann's inbox.
+INSERT INTO SUSERTOKEN (Token, UserName) VALUES ('tok-ann', 'ann')
+INSERT INTO SUSERGENERALDATA (UserName, EmployeeID) VALUES ('ann', 'E1'), ('bob', 'E2')
+INSERT INTO PHRPA0001 (EmployeeID, StartDate, EndDate, FullName, BirthDate) VALUES ('E1', '20000101', '99991231', 'Ann Lee', '19900523'), ('E2', '20000101', '99991231', 'Bob Tan', '19881102')
+INSERT INTO PHRPA0002 (EmployeeID, StartDate, EndDate, CompanyID, EmployeeArea, EmployeeOffice, Position) VALUES ('E1', '20000101', '99991231', 'C1', 'A1', 'O1', 'P1')
+INSERT INTO PHRPA0015 (EmployeeID, HiringDate) VALUES ('E1', '20150301')
+INSERT INTO PHRPA0012 (EmployeeID, StartDate, EndDate, CommunicationType, CommunicationDescription) VALUES ('E1', '20000101', '99991231', '0004', 'ann@example.com')
+INSERT INTO PCMEPCOMPID (CompanyID, CompanyDescription) VALUES ('C1', 'Acme')
+INSERT INTO PCMEPEMPAREA (EmployeeArea, EmployeeAreaDescription) VALUES ('A1', 'Jakarta')
+INSERT INTO PCMEPEMPOFF (EmployeeOffice, EmployeeOfficeDesc, StartDate, EndDate, LintangSelatan, LintangUtara) VALUES ('O1', 'Head office', '20000101', '99991231', -6.2, 106.8)
+INSERT INTO PHROM0001 (ObjectClass, ObjectID, StartDate, EndDate, ObjectDescription) VALUES ('P', 'P1', '20000101', '99991231', 'Engineer')
+INSERT INTO SMENUMOBILE (MenuId, Title, MenuType, LangId, Sequence, Active) VALUES ('LEAVE', 'Leave', 'ESS', 'EN', 1, '1'), ('PAYSLIP', 'Payslip', 'ESS', 'EN', 2, '1')
+INSERT INTO PCMWFDEFTASK (BizFlowID, TaskID, TaskName, Active) VALUES ('F1', 'T1', 'Approve', '1')
+INSERT INTO PCMWFRUNMAIN (RegID, BizProcID, BizflowID, TaskIDLast, FlowType, WorkflowStatus, EmpIDCreate, EmpIDAs, Subject, CreateDate) VALUES (10, 'LEAVE', 'F1', 'T1', '200', 'U', 'E2', 'E2', 'Annual leave, 2 to 6 March', '20260301080000')
+INSERT INTO PCMWFRUNTASK (RegID, Sequence, BizFlowIDRun, TaskIDRun, FlowType) VALUES (10, 1, 'F1', 'T1', '200')
+INSERT INTO PCMWFRUNPIC (RegID, Sequence, PICUser, PICEmpID, IsExecute) VALUES (10, 1, 'ann', 'E1', '0')
