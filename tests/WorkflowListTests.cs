@@ -171,7 +171,7 @@ namespace SoldeVex.Mobile.Tests
         }
 
         [Fact]
-        public void StorePagingRunsAStoreAndTakesItsSecondPage()
+        public void StorePagingRunsAStoreWithTheTokenOfItsParamsElseTheCallersAndTakesItsSecondPage()
         {
             Insert("STABLECATALOG", new { TableName = "MYINBOX", TableType = "02", StoreTable = "PDSWFINBOX0002M" });
             Pending(10, "ann", "", "", "");
@@ -183,6 +183,8 @@ namespace SoldeVex.Mobile.Tests
 
             Assert.Equal(3, total);
             Assert.Equal(new[] { "10" }, page.Select(r => r["RegID"]));
+            page = GetData.Instance.GetStorePaging("MYINBOX", "Token[0]tok-ann", "tok-other", 1, 0, 2, ref total);
+            Assert.Equal(new[] { "12", "11" }, page.Select(r => r["RegID"]));
         }
     }
 }

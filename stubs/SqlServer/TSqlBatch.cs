@@ -57,7 +57,10 @@ namespace SqlServerStandIn
             {
                 pos++;
                 while (!Peek(0).Is("END"))
+                {
+                    ExpectMore();
                     RunStatement(execute);
+                }
                 pos++;
                 return;
             }
@@ -67,7 +70,7 @@ namespace SqlServerStandIn
                 List<Token> condition = ReadClause(null);
                 bool holds = execute && Convert.ToInt64(Scalar("SELECT CASE WHEN ", condition, " THEN 1 ELSE 0 END")) == 1;
                 RunStatement(holds);
-                if (pos < tokens.Count && tokens[pos].Is("ELSE"))
+                if (Peek(0).Is("ELSE"))
                 {
                     pos++;
                     RunStatement(execute && !holds);
@@ -82,7 +85,7 @@ namespace SqlServerStandIn
                     pos++;
                 var variable = new Variable(ReadType(), null);
                 variables[name] = variable;
-                if (pos < tokens.Count && tokens[pos].Is("="))
+                if (Peek(0).Is("="))
                 {
                     pos++;
                     List<Token> value = ReadClause(null);
@@ -137,11 +140,18 @@ namespace SqlServerStandIn
                 Query(statement);
         }
 
+        /// <summary>
+        /// The token offset places ahead; past the end of the batch, an empty one.
+        /// </summary>
         private Token Peek(int offset)
         {
-            if (pos + offset >= tokens.Count)
+            return pos + offset < tokens.Count ? tokens[pos + offset] : new Token(TokenKind.Symbol, "");
+        }
+
+        private void ExpectMore()
+        {
+            if (pos >= tokens.Count)
                 throw new InvalidOperationException("Incorrect syntax near the end of the batch.");
-            return tokens[pos + offset];
         }
 
         /// <summary>
@@ -309,6 +319,7 @@ namespace SqlServerStandIn
             int index = 0;
             while (!Peek(0).Is("AS"))
             {
+                ExpectMore();
                 if (tokens[pos].Kind != TokenKind.Variable)
                 {
                     pos++;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SoldeVex.Mobile.Tests
 {
-    public class WhereClauseTests
+    public class DataAccessTests
     {
         [Fact]
         public void DictionaryDataReadsEntriesAndSkipsTheOneARemovedTokenLeaves()
@@ -44,6 +44,18 @@ namespace SoldeVex.Mobile.Tests
 
             Assert.Equal("", DatabaseFactory.Create().ConstructSQLQueryWhereClause(new List<WhereClause>(), ref parameters));
             Assert.Empty(parameters);
+        }
+
+        [Fact]
+        public void AFailingQueryGivesNoRowsAndItsMessage()
+        {
+            TestDatabase.Reset();
+            string message = "";
+
+            List<Dictionary<string, object>> rows = DatabaseFactory.Create().GetDataDictionaryByQuery("SELECT Name FROM NOTATABLE", ref message);
+
+            Assert.Empty(rows);
+            Assert.Contains("NOTATABLE", message);
         }
     }
 }
