@@ -1,6 +1,5 @@
 // Stand-in for SQL Server: the ADO.NET provider factory, registered in DbProviderFactories under
 // the invariant name "SqlServerStandIn". It runs the program's T-SQL on SQLite.
-using Mono.Data.Sqlite;
 using System.Data.Common;
 
 namespace SqlServerStandIn
@@ -12,16 +11,6 @@ namespace SqlServerStandIn
         public override DbConnection CreateConnection()
         {
             return new StandInConnection();
-        }
-
-        public override DbCommand CreateCommand()
-        {
-            return new StandInCommand();
-        }
-
-        public override DbParameter CreateParameter()
-        {
-            return new SqliteParameter();
         }
     }
 }

@@ -130,7 +130,7 @@ namespace SqlServerStandIn
             type = type.ToUpperInvariant();
             if (type.Contains("INT"))
                 return "INTEGER";
-            if (type == "FLOAT" || type == "REAL" || type == "DECIMAL" || type == "NUMERIC")
+            if (type == "FLOAT")
                 return "REAL";
             return "TEXT";
         }

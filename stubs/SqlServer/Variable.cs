@@ -34,8 +34,6 @@ namespace SqlServerStandIn
             {
                 case "VARCHAR":
                 case "NVARCHAR":
-                case "CHAR":
-                case "NCHAR":
                     string text = Convert.ToString(value, CultureInfo.InvariantCulture);
                     int length;
                     if (open >= 0 && int.TryParse(Type.Substring(open + 1).TrimEnd(')'), out length) && text.Length > length)
@@ -43,16 +41,10 @@ namespace SqlServerStandIn
                     Value = text;
                     break;
                 case "INT":
-                case "BIGINT":
-                case "SMALLINT":
-                case "TINYINT":
                     Value = value is string ? long.Parse(((string)value).Trim(), CultureInfo.InvariantCulture)
                         : (long)Math.Truncate(Convert.ToDouble(value, CultureInfo.InvariantCulture));
                     break;
                 case "FLOAT":
-                case "REAL":
-                case "DECIMAL":
-                case "NUMERIC":
                     Value = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     break;
                 default:
