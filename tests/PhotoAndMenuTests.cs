@@ -76,6 +76,12 @@ namespace SoldeVex.Mobile.Tests
         }
 
         [Fact]
+        public void GetImageFromByteArrayGivesEmptyTextForAUserWithoutAPhoto()
+        {
+            Assert.Equal("", jobs.GetImageFromByteArray("ann"));
+        }
+
+        [Fact]
         public void GetImageArrayGivesThePhotoElseTheDefaultProfilePicture()
         {
             StorePng("7", "ann.png", Color.Red);

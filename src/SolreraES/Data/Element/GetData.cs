@@ -13,7 +13,8 @@ namespace SoldeVex.SolreraES.Data.Element
         private readonly IDatabase db = DatabaseFactory.Create();
 
         /// <summary>
-        /// The catalog rows of the file with that name, with their bytes.
+        /// The catalog rows of the file with that name, with their bytes; null when the catalog
+        /// holds no file of that name.
         /// </summary>
         public IEnumerable<Dictionary<string, object>> GetDataFile(string fileName)
         {
@@ -21,7 +22,8 @@ namespace SoldeVex.SolreraES.Data.Element
             {
                 new WhereClause { FieldName = "FileName", Operator = WhereClauseOperator.Equal, TargetValue = fileName }
             };
-            return db.GetData("SFILECATALOG", whereClause);
+            List<Dictionary<string, object>> rows = db.GetData("SFILECATALOG", whereClause).ToList();
+            return rows.Count > 0 ? rows : null;
         }
 
         /// <summary>
