@@ -16,8 +16,7 @@ namespace SoldeVex.SolreraES.Data.Access
 
         public DbAccess(DatabaseType databaseType, string server, string database, string user, string password)
         {
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            provider = config == null ? "System.Data.SqlClient" : config.Provider;
+            provider = ((DataConfigSection)ConfigurationManager.GetSection("SolreraDataAccess")).Provider;
             var builder = new DbConnectionStringBuilder();
             builder["Data Source"] = server;
             builder["Initial Catalog"] = database;
