@@ -1306,9 +1306,7 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.AppendFormat("        AND ( runmain.EmpIDAs = '{0}' ", SqlLiteral(userLogin.emp_id));
             sbInboxQuery.AppendFormat("              OR runmain.EmpIDCreate = '{0}' ", SqlLiteral(userLogin.emp_id));
             sbInboxQuery.AppendFormat("              OR runmain.UserAs = '{0}' ", SqlLiteral(userLogin.user_id));
-            // LIKE matches the user id anywhere inside UserCreate. A % or _ in the id acts as a
-            // wildcard, because SqlLiteral leaves them as they are.
-            sbInboxQuery.AppendFormat("              OR runmain.UserCreate LIKE '%{0}%' )", SqlLiteral(userLogin.user_id));
+            sbInboxQuery.AppendFormat("              OR runmain.UserCreate = '{0}' )", SqlLiteral(userLogin.user_id));
             sbInboxQuery.Append("           ) AS INBOX_DISTINCT ");
             sbInboxQuery.Append("   ) ");
             sbInboxQuery.Append(" SELECT * FROM INBOX ");

@@ -138,6 +138,9 @@ namespace SoldeVex.Mobile.Tests
             Request("RUN", 42, "E2", "E2", "", "900");
             Insert("PCMWFRUNTASK", new { RegID = 42, Sequence = 1, BizFlowIDRun = "F1", TaskIDRun = "T1", FlowType = "900" });
             Pending(43, "ann", "", "", "");
+            Request("RUN", 44, "E3", "E3", "", "900");
+            Insert("PCMWFRUNTASK", new { RegID = 44, Sequence = 1, BizFlowIDRun = "F1", TaskIDRun = "T1", FlowType = "900" });
+            Execute("UPDATE PCMWFRUNMAIN SET UserCreate = 'joanna' WHERE RegID = 44", new Dictionary<string, object>());
 
             List<Dictionary<string, object>> drafts = lists.PDSWFDRAFT0002M("Token[0]tok-ann");
 
