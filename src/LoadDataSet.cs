@@ -506,6 +506,7 @@ namespace SoldeVex.Mobile.Element
             // non-empty for the Substring below.
             if (lstRunningID.Count() > 0)
             {
+                sbInboxQuery.Append(" SELECT * FROM ( ");
                 sbInboxQuery.Append(" SELECT  * FROM ( SELECT DISTINCT ");
                 sbInboxQuery.Append("                        runmain.CreateDate , ");
                 sbInboxQuery.Append("                        runmain.ChangeDate , ");
@@ -692,9 +693,10 @@ namespace SoldeVex.Mobile.Element
                 sbInboxQuery.Append(" AND ");
                 sbInboxQuery.AppendFormat(" runmain.RegID IN ( {0} ) ", idList);
                 sbInboxQuery.Append(" ) AS Tbl2 ");
+                sbInboxQuery.Append(" ) AS ARCHIVE ");
 
-                // The filter text is appended after "AS Tbl2", so it binds to the second SELECT of
-                // the union only. The ORDER BY that follows sorts the whole union.
+                // The filter text is appended after "AS ARCHIVE", so it binds to both SELECTs of
+                // the union. The ORDER BY that follows sorts the whole union.
                 var lstWhere = new List<WhereClause>();
                 lstWhere = DictionaryData.Instance.GetWhereClauseByString(_paramsString);
                 DbParameter[] paramz = new DbParameter[0];

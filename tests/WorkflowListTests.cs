@@ -103,13 +103,14 @@ namespace SoldeVex.Mobile.Tests
             Request("HIS", 20, "E1", "E1", "F", "500");
             Request("HIS", 21, "E2", "E2", "F", "500");
             Approver("HIS", 21, "E1", "", "");
-            Request("RUN", 22, "E1", "E1", "F", "200");
+            Request("RUN", 22, "E1", "E1", "F", "200", "Trip");
             Request("HIS", 23, "E2", "E2", "F", "500");
             Approver("HIS", 23, "E3", "", "");
             Request("HIS", 24, "E1", "E1", "U", "500");
 
             Assert.Equal(new object[] { 22, 20 }, RegIds(lists.PDSWFARCHIVE0002M("Token[0]tok-ann,ResultType[1]1")));
             Assert.Equal(new object[] { 21 }, RegIds(lists.PDSWFARCHIVE0002M("Token[0]tok-ann")));
+            Assert.Equal(new object[] { 22 }, RegIds(lists.PDSWFARCHIVE0002M("Token[0]tok-ann,ResultType[1]1,Subject[2]Trip")));
         }
 
         [Fact]
