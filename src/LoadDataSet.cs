@@ -220,10 +220,9 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.Append("                                       ORDER BY  a.Sequence DESC ");
             sbInboxQuery.Append("                                   ) AS LastActionPIC , ");
             sbInboxQuery.Append("                                   ( SELECT TOP ( 1 ) ");
-            // Any non-null ExecuteDate wins, even an empty string. InboundDate is used only when
-            // ExecuteDate is NULL.
+            // A non-blank ExecuteDate wins. InboundDate is used when ExecuteDate is NULL or empty.
             sbInboxQuery.Append("                                           CASE WHEN ( ExecuteDate IS NOT NULL ");
-            sbInboxQuery.Append("                                                       OR ExecuteDate <> '' ");
+            sbInboxQuery.Append("                                                       AND ExecuteDate <> '' ");
             sbInboxQuery.Append("                                                   ) THEN ExecuteDate ");
             sbInboxQuery.Append("                                               ELSE InboundDate ");
             sbInboxQuery.Append("                                           END ");
@@ -562,7 +561,7 @@ namespace SoldeVex.Mobile.Element
                 sbInboxQuery.Append("                        ) AS LastActionPIC , ");
                 sbInboxQuery.Append("                        ( SELECT TOP ( 1 ) ");
                 sbInboxQuery.Append("                                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-                sbInboxQuery.Append("                                                OR ExecuteDate <> '' ");
+                sbInboxQuery.Append("                                                AND ExecuteDate <> '' ");
                 sbInboxQuery.Append("                                              ) THEN ExecuteDate ");
                 sbInboxQuery.Append("                                         ELSE InboundDate ");
                 sbInboxQuery.Append("                                    END ");
@@ -662,7 +661,7 @@ namespace SoldeVex.Mobile.Element
                 sbInboxQuery.Append("                        ) AS LastActionPIC , ");
                 sbInboxQuery.Append("                        ( SELECT TOP ( 1 ) ");
                 sbInboxQuery.Append("                                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-                sbInboxQuery.Append("                                                OR ExecuteDate <> '' ");
+                sbInboxQuery.Append("                                                AND ExecuteDate <> '' ");
                 sbInboxQuery.Append("                                              ) THEN ExecuteDate ");
                 sbInboxQuery.Append("                                         ELSE InboundDate ");
                 sbInboxQuery.Append("                                    END ");
@@ -951,7 +950,7 @@ namespace SoldeVex.Mobile.Element
                 sbOutboxQuery.Append("                        ) AS LastActionPIC , ");
                 sbOutboxQuery.Append("                        ( SELECT TOP ( 1 ) ");
                 sbOutboxQuery.Append("                                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-                sbOutboxQuery.Append("                                                OR ExecuteDate <> '' ");
+                sbOutboxQuery.Append("                                                AND ExecuteDate <> '' ");
                 sbOutboxQuery.Append("                                              ) THEN ExecuteDate ");
                 sbOutboxQuery.Append("                                         ELSE InboundDate ");
                 sbOutboxQuery.Append("                                    END ");
@@ -1164,7 +1163,7 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.Append("        ) AS LastActionPIC , ");
             sbInboxQuery.Append("        ( SELECT TOP ( 1 ) ");
             sbInboxQuery.Append("                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-            sbInboxQuery.Append("                                OR ExecuteDate <> '' ");
+            sbInboxQuery.Append("                                AND ExecuteDate <> '' ");
             sbInboxQuery.Append("                              ) THEN ExecuteDate ");
             sbInboxQuery.Append("                         ELSE InboundDate ");
             sbInboxQuery.Append("                    END ");
@@ -1276,7 +1275,7 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.Append("        ) AS LastActionPIC , ");
             sbInboxQuery.Append("        ( SELECT TOP ( 1 ) ");
             sbInboxQuery.Append("                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-            sbInboxQuery.Append("                                OR ExecuteDate <> '' ");
+            sbInboxQuery.Append("                                AND ExecuteDate <> '' ");
             sbInboxQuery.Append("                              ) THEN ExecuteDate ");
             sbInboxQuery.Append("                         ELSE InboundDate ");
             sbInboxQuery.Append("                    END ");
