@@ -1133,7 +1133,7 @@ WHERE rComment.RegID = @regid
 
             if (data == "SQLServer")
             {
-                commandText = " DECLARE @locStarLat FLOAT = "+Lat + " "+"  DECLARE @locStartLong FLOAT = "+Long+" "+"   "+ 
+                commandText = " DECLARE @locStarLat FLOAT = "+Lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + " "+"  DECLARE @locStartLong FLOAT = "+Long.ToString(System.Globalization.CultureInfo.InvariantCulture)+" "+"   "+ 
 " DECLARE @MetersPerMile FLOAT = 1000 "+
 
 " SELECT TOP( 1 ) "+

@@ -181,6 +181,17 @@ namespace SoldeVex.Mobile.Tests
 
             Assert.Equal("JKT", office["EmployeeOffice"]);
             Assert.InRange((double)office["JarakKM"], 5.0, 6.5);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("id-ID");
+                office = Assert.Single(jobs.GetDistance(-6.21, 106.85));
+                Assert.InRange((double)office["JarakKM"], 5.0, 6.5);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
