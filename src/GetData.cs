@@ -243,21 +243,19 @@ namespace SoldeVex.Mobile.Element
                 //'MemoryStream' is the class from which we can get type 'Image' object. 
                 int width = 50;
                 int height = 60;
-                Image bitmapimage;
                 using (MemoryStream ms = new MemoryStream(bytearray))
+                using (Image bitmapimage = Image.FromStream(ms))
+                using (Bitmap bitmap = new Bitmap(width, height))
+                using (Graphics graph = Graphics.FromImage(bitmap))
                 {
-                   bitmapimage = Image.FromStream(ms);
+                    graph.InterpolationMode = InterpolationMode.High;
+                    graph.DrawImage(bitmapimage, 0, 0, width, height);
+
+                    Bitmap newBitmap = bitmap;
+                    ImageConverter converter = new ImageConverter();
+                    byte[] image_to_byte_2 = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
+                    result = "data:image/png;base64," + Convert.ToBase64String(image_to_byte_2);
                 }
-
-                Bitmap bitmap = new Bitmap(width, height);
-                Graphics graph = Graphics.FromImage(bitmap);
-                graph.InterpolationMode = InterpolationMode.High;
-                graph.DrawImage(bitmapimage, 0, 0, width, height);
-
-                Bitmap newBitmap = bitmap;
-                ImageConverter converter = new ImageConverter();
-                byte[] image_to_byte_2 = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
-                result = "data:image/png;base64," + Convert.ToBase64String(image_to_byte_2);
             }
 
             return result;
@@ -300,20 +298,18 @@ namespace SoldeVex.Mobile.Element
                 //'MemoryStream' is the class from which we can get type 'Image' object. 
                 int width = 50;
                 int height = 60;
-                Image bitmapimage;
                 using (MemoryStream ms = new MemoryStream(bytearray))
+                using (Image bitmapimage = Image.FromStream(ms))
+                using (Bitmap bitmap = new Bitmap(width, height))
+                using (Graphics graph = Graphics.FromImage(bitmap))
                 {
-                    bitmapimage = Image.FromStream(ms);
+                    graph.InterpolationMode = InterpolationMode.High;
+                    graph.DrawImage(bitmapimage, 0, 0, width, height);
+
+                    Bitmap newBitmap = bitmap;
+                    ImageConverter converter = new ImageConverter();
+                    result = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
                 }
-
-                Bitmap bitmap = new Bitmap(width, height);
-                Graphics graph = Graphics.FromImage(bitmap);
-                graph.InterpolationMode = InterpolationMode.High;
-                graph.DrawImage(bitmapimage, 0, 0, width, height);
-
-                Bitmap newBitmap = bitmap;
-                ImageConverter converter = new ImageConverter();
-                result = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
             }
             return result;
         }
@@ -329,20 +325,18 @@ namespace SoldeVex.Mobile.Element
                 //'MemoryStream' is the class from which we can get type 'Image' object. 
                 int width = 50;
                 int height = 60;
-                Image bitmapimage;
                 using (MemoryStream ms = new MemoryStream(bytearray))
+                using (Image bitmapimage = System.Drawing.Image.FromStream(ms))
+                using (Bitmap bitmap = new Bitmap(width, height))
+                using (Graphics graph = Graphics.FromImage(bitmap))
                 {
-                    bitmapimage = System.Drawing.Image.FromStream(ms);
+                    graph.InterpolationMode = InterpolationMode.High;
+                    graph.DrawImage(bitmapimage, 0, 0, width, height);
+
+                    Bitmap newBitmap = bitmap;
+                    ImageConverter converter = new ImageConverter();
+                    result = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
                 }
-
-                Bitmap bitmap = new Bitmap(width, height);
-                Graphics graph = Graphics.FromImage(bitmap);
-                graph.InterpolationMode = InterpolationMode.High;
-                graph.DrawImage(bitmapimage, 0, 0, width, height);
-
-                Bitmap newBitmap = bitmap;
-                ImageConverter converter = new ImageConverter();
-                result = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
             }
             return result;
         }

@@ -100,6 +100,7 @@ namespace SoldeVex.Mobile.Tests
             StorePng("8", "b.png", Color.Green);
 
             Assert.Equal(Color.Green.ToArgb(), Png50x60(jobs.GetImageFromFileName("b.png")).ToArgb());
+            Assert.Empty(jobs.GetImageFromFileName("missing.png"));
         }
 
         [Fact]
