@@ -34,8 +34,7 @@ namespace SoldeVex.Mobile.Element
         public IEnumerable<Dictionary<string, object>> GetDataFile(string FileName)
         {
             SoldeVex.SolreraES.Data.Element.GetData getdata = new SoldeVex.SolreraES.Data.Element.GetData();
-            var dt = getdata.GetDataFile(FileName);
-            return dt;
+            return getdata.GetDataFile(FileName);
         }
         public string GetMaxIdFile(string tbl)
         {
@@ -66,8 +65,7 @@ namespace SoldeVex.Mobile.Element
             var tableCatalog = db.GetTableCatalog(tableName).FirstOrDefault();
             if (tableCatalog.TableType == "01")
             {
-                List<WhereClause> whereClause = new List<WhereClause>();
-                whereClause = SoldeVex.SolreraES.Data.Element.DictionaryData.Instance.GetWhereClauseByString(param);
+                List<WhereClause> whereClause = SoldeVex.SolreraES.Data.Element.DictionaryData.Instance.GetWhereClauseByString(param);
                 IEnumerable<Dictionary<string, object>> _result = db.GetData(tableName, whereClause);
                 foreach (Dictionary<string, object> row in _result)
                 {
@@ -81,17 +79,14 @@ namespace SoldeVex.Mobile.Element
 
                 if (result.Count() > 0)
                 {
-                    var ListOrder = new List<Dictionary<string, string>>();
                     var firstItem = result.FirstOrDefault();
                     if (firstItem.ContainsKey("EndDate"))
                     {
-                        ListOrder = result.OrderByDescending(x => x["EndDate"]).ToList();
-                        result = ListOrder;
+                        result = result.OrderByDescending(x => x["EndDate"]).ToList();
                     }
                     if (firstItem.ContainsKey("Sequence"))
                     {
-                        ListOrder = result.OrderByDescending(x => x["Sequence"]).ToList();
-                        result = ListOrder;
+                        result = result.OrderByDescending(x => x["Sequence"]).ToList();
                     }
                 }
             }
@@ -102,7 +97,6 @@ namespace SoldeVex.Mobile.Element
                     param
                 };
                 var _result = SoldeVex.SolreraES.Data.Core.StoreData.Instance.LoadDataSource(storeTable, objparams, Token, ref query);
-                TotalCount = _result.Count();
                 result = _result.ToList();
             }
             TotalCount = result.Count();
@@ -251,10 +245,9 @@ namespace SoldeVex.Mobile.Element
                     graph.InterpolationMode = InterpolationMode.High;
                     graph.DrawImage(bitmapimage, 0, 0, width, height);
 
-                    Bitmap newBitmap = bitmap;
                     ImageConverter converter = new ImageConverter();
-                    byte[] image_to_byte_2 = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
-                    result = "data:image/png;base64," + Convert.ToBase64String(image_to_byte_2);
+                    byte[] pngBytes = (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
+                    result = "data:image/png;base64," + Convert.ToBase64String(pngBytes);
                 }
             }
 
@@ -306,9 +299,8 @@ namespace SoldeVex.Mobile.Element
                     graph.InterpolationMode = InterpolationMode.High;
                     graph.DrawImage(bitmapimage, 0, 0, width, height);
 
-                    Bitmap newBitmap = bitmap;
                     ImageConverter converter = new ImageConverter();
-                    result = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
+                    result = (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
                 }
             }
             return result;
@@ -333,9 +325,8 @@ namespace SoldeVex.Mobile.Element
                     graph.InterpolationMode = InterpolationMode.High;
                     graph.DrawImage(bitmapimage, 0, 0, width, height);
 
-                    Bitmap newBitmap = bitmap;
                     ImageConverter converter = new ImageConverter();
-                    result = (byte[])converter.ConvertTo(newBitmap, typeof(byte[]));
+                    result = (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
                 }
             }
             return result;
@@ -351,7 +342,6 @@ namespace SoldeVex.Mobile.Element
         /// <returns></returns>
         public SolreraResult GetMobileMenu(string langId,string menutype, string UserName, string OutputType)
         {
-            SolreraResult result = new SolreraResult();
             string res = SoldeVex.SolreraES.Business.Development.DevelopmentMenu.Instance.GetMobileMenu(langId, menutype, UserName);
 
             string hasil = "";
@@ -361,7 +351,7 @@ namespace SoldeVex.Mobile.Element
                     hasil = SoldeVex.SolreraES.Common.JSONHelper.objectToJson(res);
                     break;
                 case "XML":
-                    hasil = ((object)SoldeVex.SolreraES.Common.XMLHelper.Serialize(res).data).ToString();
+                    hasil = SoldeVex.SolreraES.Common.XMLHelper.Serialize(res).data.ToString();
                     break;
             }
             return new SolreraResult()
@@ -502,7 +492,6 @@ namespace SoldeVex.Mobile.Element
         {
             string result = "";
             string Dob = "";
-            string hasildob = "";
             string date = SoldeVex.SolreraES.Core.Util.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             List<WhereClause> where = new List<WhereClause>();
             where.Clear();
@@ -528,7 +517,7 @@ namespace SoldeVex.Mobile.Element
             if (_result != null)
             {
                 Dob = _result["BirthDate"].ToString();
-                result = Dob.Substring(6,2).ToString() + Dob.Substring(4,2).ToString()+Kode;
+                result = Dob.Substring(6,2) + Dob.Substring(4,2)+Kode;
                 
                
             } 
@@ -572,7 +561,6 @@ namespace SoldeVex.Mobile.Element
         }
         public List<Dictionary<string,object>> GetmenuMobile()
         {
-            List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase db = DatabaseFactory.Create();
             string errorMessage = string.Empty;
             StringBuilder query = new StringBuilder();
@@ -587,11 +575,7 @@ namespace SoldeVex.Mobile.Element
             });
             IEnumerable<Dictionary<string, object>> _result = db.GetData("SMENUMOBILE", whereClause);
 
-            var query2 = _result.OrderBy(r => r["Sequence"]);
-
-            var ress = query2.ToList();
-
-        return ress;
+            return _result.OrderBy(r => r["Sequence"]).ToList();
         }
 
         public List<Dictionary<string,object>> GetAbsenType(string employeeId)
@@ -1092,8 +1076,6 @@ WHERE rComment.RegID = @regid
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
-            var where = "";
-            List<WhereClause> whereClause = new List<WhereClause>();
             if (data == "SQLServer")
             {
                 commandText =
