@@ -157,7 +157,6 @@ namespace SoldeVex.Mobile.Element
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
             string date = SoldeVex.SolreraES.Core.Util.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
 
@@ -165,7 +164,7 @@ namespace SoldeVex.Mobile.Element
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText = "SELECT CONVERT(VARCHAR, CURRENT_TIMESTAMP,120) AS [Date]";
                 query.Append(commandText);
@@ -588,7 +587,6 @@ namespace SoldeVex.Mobile.Element
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
             string date = SoldeVex.SolreraES.Core.Util.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
 
@@ -596,7 +594,7 @@ namespace SoldeVex.Mobile.Element
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText =
                     @" SELECT  tabsence.AbsenceType ,
@@ -749,14 +747,13 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
 
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText = "DECLARE @EmpId VARCHAR(8)= '" + EscapeSqlLiteral(EmpId) + "'" +
 "DECLARE @Dt VARCHAR(10) = '" + EscapeSqlLiteral(Date) + "'" +
@@ -788,14 +785,13 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
 
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 if (absenceType == "2004")
                 {
@@ -877,14 +873,13 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
 
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText =
                     @" DECLARE @AbsenType VARCHAR(18)= '" + EscapeSqlLiteral(absenceType) + "' DECLARE @EmpID VARCHAR(18) = '" + EscapeSqlLiteral(EmpID) + "'" +
@@ -909,14 +904,13 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
 
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText =
                     @"EXEC dbo.GETTIMESHEETMOBILE @Period = '" + EscapeSqlLiteral(period) + "',@EmployeeID = '" + EscapeSqlLiteral(EmpID) + "'";
@@ -937,7 +931,6 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
 
             //Create Paramater
@@ -963,7 +956,7 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
                 codeEmail = "0004";
             }
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText = @"DECLARE @UserID VARCHAR(50)= '" + EscapeSqlLiteral(EmpID) + @"';
                     DECLARE @CodeMail VARCHAR(50)= '"+ EscapeSqlLiteral(codeEmail) +@"';
@@ -1024,14 +1017,13 @@ WHERE   AbsenceType IN ( SELECT Value1 FROM dbo.PCMEPGENPARAM WHERE  Parameter =
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
             string date = SoldeVex.SolreraES.Core.Util.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
             
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText =
              @"DECLARE @regid VARCHAR(8) = '" + EscapeSqlLiteral(ReqID) + @"' DECLARE @now VARCHAR(8) = '" + date + @"'
@@ -1070,13 +1062,12 @@ WHERE rComment.RegID = @regid
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
 
             //Create Paramater
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText =
              @"DECLARE @EmpID VARCHAR(18) = '"+ EscapeSqlLiteral(Empid) + "' DECLARE @PayPeriod VARCHAR(8) = '"+ EscapeSqlLiteral(PayPeriod) +
@@ -1099,7 +1090,6 @@ WHERE rComment.RegID = @regid
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
             string date = SoldeVex.SolreraES.Core.Util.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
 
@@ -1107,7 +1097,7 @@ WHERE rComment.RegID = @regid
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText = " DECLARE @locStarLat FLOAT = "+Lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + " "+"  DECLARE @locStartLong FLOAT = "+Long.ToString(System.Globalization.CultureInfo.InvariantCulture)+" "+"   "+ 
 " DECLARE @MetersPerMile FLOAT = 1000 "+
@@ -1155,7 +1145,6 @@ WHERE rComment.RegID = @regid
             //Create Connection
             DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess access = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-            string data = config.DatabaseType.ToString();
             string commandText = string.Empty;
             string date = SoldeVex.SolreraES.Core.Util.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
 
@@ -1163,7 +1152,7 @@ WHERE rComment.RegID = @regid
             DbParameter[] _dbParameterIn = new DbParameter[0];
             DbParameter[] _dbParameterOut = new DbParameter[0];
 
-            if (data == "SQLServer")
+            if (config.DatabaseType == DatabaseType.SQLServer)
             {
                 commandText =
                 @"
