@@ -76,29 +76,29 @@ namespace SoldeVex.Mobile.Element
 
             // _params is a comma-separated list of entries. Each entry is a name followed by [x]
             // and a value.
-            string[] _array = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            string[] entries = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-            for (var i = 0; i < _array.Length; i++)
+            for (var i = 0; i < entries.Length; i++)
             {
-                // For "Token[0]abc", index1 is "0", and splitting on "[0]" gives ["Token", "abc"],
+                // For "Token[0]abc", index is "0", and splitting on "[0]" gives ["Token", "abc"],
                 // so the token is "abc". If the entry has no ']', Substring throws. If nothing
                 // follows the bracket, the split yields one part and the token stays empty.
-                if (_array[i].Contains("Token"))
+                if (entries[i].Contains("Token"))
                 {
-                    string words = _array[i];
+                    string entry = entries[i];
                     // The remaining text is passed on as extra filters. Each match rebuilds it
                     // from the full _params, so with several Token entries only the last one is
                     // stripped. The separating comma stays behind.
-                    _paramsString = _params.Replace(words.ToString(), "");
+                    _paramsString = _params.Replace(entry, "");
 
-                    var startIndex1 = words.IndexOf("[") + 1;
-                    var endIndex1 = words.IndexOf("]");
-                    var index1 = words.Substring(startIndex1, endIndex1 - startIndex1);
-                    string[] token2 = words.Split(new[] { "[" + index1 + "]" }, StringSplitOptions.RemoveEmptyEntries);
+                    var startIndex = entry.IndexOf("[") + 1;
+                    var endIndex = entry.IndexOf("]");
+                    var index = entry.Substring(startIndex, endIndex - startIndex);
+                    string[] parts = entry.Split(new[] { "[" + index + "]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if(token2.Length == 2)
+                    if(parts.Length == 2)
                     {
-                        token = token2[1].ToString();
+                        token = parts[1];
                     }
                 }
             }
@@ -337,41 +337,41 @@ namespace SoldeVex.Mobile.Element
             // Starts from the full input. Token and ResultType entries are then removed one after
             // the other, so both removals accumulate.
             _paramsString = _params;
-            string[] _array = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            string[] entries = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-            for (var i = 0; i < _array.Length; i++)
+            for (var i = 0; i < entries.Length; i++)
             {
-                if (_array[i].Contains("Token"))
+                if (entries[i].Contains("Token"))
                 {
-                    string words = _array[i];
-                    _paramsString = _paramsString.Replace(words.ToString(), "");
+                    string entry = entries[i];
+                    _paramsString = _paramsString.Replace(entry, "");
 
-                    var startIndex1 = words.IndexOf("[") + 1;
-                    var endIndex1 = words.IndexOf("]");
-                    var index1 = words.Substring(startIndex1, endIndex1 - startIndex1);
-                    string[] token2 = words.Split(new[] { "[" + index1 + "]" }, StringSplitOptions.RemoveEmptyEntries);
+                    var startIndex = entry.IndexOf("[") + 1;
+                    var endIndex = entry.IndexOf("]");
+                    var index = entry.Substring(startIndex, endIndex - startIndex);
+                    string[] parts = entry.Split(new[] { "[" + index + "]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (token2.Length == 2)
+                    if (parts.Length == 2)
                     {
-                        token = token2[1].ToString();
+                        token = parts[1];
                     }
                 }
 
                 // Parsed the same way as the token. With "ResultType[1]1" the result is "1". Any
                 // other value, or none, selects the approver branch.
-                if (_array[i].Contains("ResultType"))
+                if (entries[i].Contains("ResultType"))
                 {
-                    string words = _array[i];
-                    _paramsString = _paramsString.Replace(words.ToString(), "");
+                    string entry = entries[i];
+                    _paramsString = _paramsString.Replace(entry, "");
 
-                    var startIndex1 = words.IndexOf("[") + 1;
-                    var endIndex1 = words.IndexOf("]");
-                    var index1 = words.Substring(startIndex1, endIndex1 - startIndex1);
-                    string[] token2 = words.Split(new[] { "[" + index1 + "]" }, StringSplitOptions.RemoveEmptyEntries);
+                    var startIndex = entry.IndexOf("[") + 1;
+                    var endIndex = entry.IndexOf("]");
+                    var index = entry.Substring(startIndex, endIndex - startIndex);
+                    string[] parts = entry.Split(new[] { "[" + index + "]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (token2.Length == 2)
+                    if (parts.Length == 2)
                     {
-                        result = token2[1].ToString();
+                        result = parts[1];
                     }
                 }
             }
@@ -743,39 +743,39 @@ namespace SoldeVex.Mobile.Element
             var result = string.Empty;
             string _paramsString = string.Empty;
             _paramsString = _params;
-            string[] _array = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            string[] entries = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-            for (var i = 0; i < _array.Length; i++)
+            for (var i = 0; i < entries.Length; i++)
             {
-                if (_array[i].Contains("Token"))
+                if (entries[i].Contains("Token"))
                 {
-                    string words = _array[i];
-                    _paramsString = _paramsString.Replace(words.ToString(), "");
+                    string entry = entries[i];
+                    _paramsString = _paramsString.Replace(entry, "");
 
-                    var startIndex1 = words.IndexOf("[") + 1;
-                    var endIndex1 = words.IndexOf("]");
-                    var index1 = words.Substring(startIndex1, endIndex1 - startIndex1);
-                    string[] token2 = words.Split(new[] { "[" + index1 + "]" }, StringSplitOptions.RemoveEmptyEntries);
+                    var startIndex = entry.IndexOf("[") + 1;
+                    var endIndex = entry.IndexOf("]");
+                    var index = entry.Substring(startIndex, endIndex - startIndex);
+                    string[] parts = entry.Split(new[] { "[" + index + "]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (token2.Length == 2)
+                    if (parts.Length == 2)
                     {
-                        token = token2[1].ToString();
+                        token = parts[1];
                     }
                 }
 
-                if (_array[i].Contains("ResultType"))
+                if (entries[i].Contains("ResultType"))
                 {
-                    string words = _array[i];
-                    _paramsString = _paramsString.Replace(words.ToString(), "");
+                    string entry = entries[i];
+                    _paramsString = _paramsString.Replace(entry, "");
 
-                    var startIndex1 = words.IndexOf("[") + 1;
-                    var endIndex1 = words.IndexOf("]");
-                    var index1 = words.Substring(startIndex1, endIndex1 - startIndex1);
-                    string[] token2 = words.Split(new[] { "[" + index1 + "]" }, StringSplitOptions.RemoveEmptyEntries);
+                    var startIndex = entry.IndexOf("[") + 1;
+                    var endIndex = entry.IndexOf("]");
+                    var index = entry.Substring(startIndex, endIndex - startIndex);
+                    string[] parts = entry.Split(new[] { "[" + index + "]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (token2.Length == 2)
+                    if (parts.Length == 2)
                     {
-                        result = token2[1].ToString();
+                        result = parts[1];
                     }
                 }
             }
@@ -1036,24 +1036,24 @@ namespace SoldeVex.Mobile.Element
             var type = "";
             string _paramsString = string.Empty;
 
-            string[] _array = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            string[] entries = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-            for (var i = 0; i < _array.Length; i++)
+            for (var i = 0; i < entries.Length; i++)
             {
-                if (_array[i].Contains("Token"))
+                if (entries[i].Contains("Token"))
                 {
-                    string words = _array[i];
+                    string entry = entries[i];
                     // As in the inbox, rebuilt from the full _params on each Token entry.
-                    _paramsString = _params.Replace(words.ToString(), "");
+                    _paramsString = _params.Replace(entry, "");
 
-                    var startIndex1 = words.IndexOf("[") + 1;
-                    var endIndex1 = words.IndexOf("]");
-                    var index1 = words.Substring(startIndex1, endIndex1 - startIndex1);
-                    string[] token2 = words.Split(new[] { "[" + index1 + "]" }, StringSplitOptions.RemoveEmptyEntries);
+                    var startIndex = entry.IndexOf("[") + 1;
+                    var endIndex = entry.IndexOf("]");
+                    var index = entry.Substring(startIndex, endIndex - startIndex);
+                    string[] parts = entry.Split(new[] { "[" + index + "]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (token2.Length == 2)
+                    if (parts.Length == 2)
                     {
-                        token = token2[1].ToString();
+                        token = parts[1];
                     }
                 }
             }
