@@ -55,7 +55,7 @@ namespace SoldeVex.Mobile.Element
         {
             IDatabase dbHelper = DatabaseFactory.Create();
             DataConfigSection dataConfiguration = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccount = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
+            DbAccess dbAccess = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
 
             List<Dictionary<string, object>> lstResult = new List<Dictionary<string, object>>();
 
@@ -64,7 +64,7 @@ namespace SoldeVex.Mobile.Element
             var datetimeNow = ES.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             // Stays "N" unless an active PHRPA0018 row exists for the user today. It is emitted as
             // the constant column leave on every row.
-            var result = "N";
+            var leaveFlag = "N";
             var msg = string.Empty;
 
             IWorkFlow WFSvc = new WorkFlowImplementation();
@@ -155,7 +155,7 @@ namespace SoldeVex.Mobile.Element
 
             if (lstCMD.Count() > 0)
             {
-                result = "Y";
+                leaveFlag = "Y";
             }
 
             var sbInboxQuery = new StringBuilder();
@@ -242,7 +242,7 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.Append("                                     WHERE  RegID = runmain.RegID ");
             sbInboxQuery.Append("                                   ) AS EndDate , ");
             // Constant per call: every row carries the same Y or N computed above.
-            sbInboxQuery.AppendFormat("                               '{0}' AS leave ", result);
+            sbInboxQuery.AppendFormat("                               '{0}' AS leave ", leaveFlag);
             sbInboxQuery.Append("                      FROM PCMWFRUNPIC AS runpic WITH ( NOLOCK ) , ");
             sbInboxQuery.Append("                           PCMWFRUNMAIN AS runmain WITH ( NOLOCK ) , ");
             sbInboxQuery.Append("                           PCMWFRUNTASK AS runtask WITH ( NOLOCK ) , ");
@@ -287,12 +287,12 @@ namespace SoldeVex.Mobile.Element
 
             var lstWhere = new List<WhereClause>();
             lstWhere = DictionaryData.Instance.GetWhereClauseByString(_paramsString);
-            DbParameter[] paramz = new DbParameter[0];
+            DbParameter[] inParams = new DbParameter[0];
             DbParameter[] outParams = new DbParameter[0];
             string whereClause;
-            // Fills paramz by reference. The same array must be passed to the execute call, or the
+            // Fills inParams by reference. The same array must be passed to the execute call, or the
             // placeholders go unbound.
-            whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref paramz);
+            whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref inParams);
 
             // The filter text is appended only when filters exist. It follows SELECT * FROM INBOX
             // directly.
@@ -304,7 +304,7 @@ namespace SoldeVex.Mobile.Element
             // The newest registrations come first. This must come after any appended WHERE.
             sbInboxQuery.Append(" ORDER BY RegID DESC ");
 
-            lstResult = dbAccount.ExecuteToDictionary(paramz, ref outParams, sbInboxQuery.ToString(), ref msg);
+            lstResult = dbAccess.ExecuteToDictionary(inParams, ref outParams, sbInboxQuery.ToString(), ref msg);
             return lstResult;
         }
 
@@ -318,7 +318,7 @@ namespace SoldeVex.Mobile.Element
         {
             IDatabase dbHelper = DatabaseFactory.Create();
             DataConfigSection dataConfiguration = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccount = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
+            DbAccess dbAccess = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
 
             List<Dictionary<string, object>> lstResult = new List<Dictionary<string, object>>();
 
@@ -332,7 +332,7 @@ namespace SoldeVex.Mobile.Element
 
             var msg = string.Empty;
             var token = string.Empty;
-            var result = string.Empty;
+            var resultType = string.Empty;
             string _paramsString = string.Empty;
             // Starts from the full input. Token and ResultType entries are then removed one after
             // the other, so both removals accumulate.
@@ -371,7 +371,7 @@ namespace SoldeVex.Mobile.Element
 
                     if (parts.Length == 2)
                     {
-                        result = parts[1];
+                        resultType = parts[1];
                     }
                 }
             }
@@ -401,7 +401,7 @@ namespace SoldeVex.Mobile.Element
 
             // Own requests: the user both created them and is the person they are on behalf of.
             // Both running and history tables are searched.
-            if (result == "1")
+            if (resultType == "1")
             {
                 sbQuery.Clear();
                 sbQuery.Append(" SELECT DISTINCT runmain.RegID ");
@@ -420,9 +420,9 @@ namespace SoldeVex.Mobile.Element
 
                 var lstRunningDataOwnSelfMe = dbHelper.GetDataDictionaryByQuery(sbQuery.ToString(), ref msg);
 
-                foreach (var item3 in lstRunningDataOwnSelfMe)
+                foreach (var row in lstRunningDataOwnSelfMe)
                 {
-                    lstRunningID.Add(item3["RegID"].ToString());
+                    lstRunningID.Add(row["RegID"].ToString());
                 }
             }
             else
@@ -450,13 +450,13 @@ namespace SoldeVex.Mobile.Element
                 sbQuery.AppendFormat("  OR ( runapv.Position = '{0}' ", SqlLiteral(positionApproval));
                 sbQuery.AppendFormat("       AND '{0}' != '' ", SqlLiteral(positionApproval));
                 sbQuery.Append("                 ) ");
-                foreach (var item1 in lstRoleID)
+                foreach (var roleID in lstRoleID)
                 {
                     // Blank group ids are skipped, so they add no branch that matches blank
                     // Groups.
-                    if (!string.IsNullOrWhiteSpace(item1))
+                    if (!string.IsNullOrWhiteSpace(roleID))
                     {
-                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(item1));
+                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(roleID));
                     }
                 }
                 sbQuery.Append("            ) ");
@@ -484,20 +484,20 @@ namespace SoldeVex.Mobile.Element
                 sbQuery.AppendFormat("   OR ( runapv.Position = '{0}' ", SqlLiteral(positionApproval));
                 sbQuery.AppendFormat("       AND '{0}' != '' ", SqlLiteral(positionApproval));
                 sbQuery.Append("             ) ");
-                foreach (var item1 in lstRoleID)
+                foreach (var roleID in lstRoleID)
                 {
-                    if (!string.IsNullOrWhiteSpace(item1))
+                    if (!string.IsNullOrWhiteSpace(roleID))
                     {
-                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(item1));
+                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(roleID));
                     }
                 }
                 sbQuery.Append("                    ) ");
 
                 var lstRunningDataApproval = dbHelper.GetDataDictionaryByQuery(sbQuery.ToString(), ref msg);
 
-                foreach (var item2 in lstRunningDataApproval)
+                foreach (var row in lstRunningDataApproval)
                 {
-                    lstRunningID.Add(item2["RegID"].ToString());
+                    lstRunningID.Add(row["RegID"].ToString());
                 }
             }
 
@@ -597,9 +597,9 @@ namespace SoldeVex.Mobile.Element
                 // Builds ",12,15" and then drops the leading comma, giving "12,15". Ids are
                 // inserted without quotes, as read from the earlier query.
                 string idList = "";
-                foreach (var item3 in lstRunningID)
+                foreach (var regID in lstRunningID)
                 {
-                    idList = idList + "," + item3;
+                    idList = idList + "," + regID;
                 }
                 idList = idList.Substring(1, idList.Length - 1);
                 sbInboxQuery.AppendFormat(" runmain.RegID IN ( {0} ) ", idList);
@@ -698,10 +698,10 @@ namespace SoldeVex.Mobile.Element
                 // the union. The ORDER BY that follows sorts the whole union.
                 var lstWhere = new List<WhereClause>();
                 lstWhere = DictionaryData.Instance.GetWhereClauseByString(_paramsString);
-                DbParameter[] paramz = new DbParameter[0];
+                DbParameter[] inParams = new DbParameter[0];
                 DbParameter[] outParams = new DbParameter[0];
                 string whereClause;
-                whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref paramz);
+                whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref inParams);
 
                 if (lstWhere.Count > 0)
                 {
@@ -710,7 +710,7 @@ namespace SoldeVex.Mobile.Element
 
                 sbInboxQuery.Append(" ORDER BY RegID DESC ");
 
-                lstResult = dbAccount.ExecuteToDictionary(paramz, ref outParams, sbInboxQuery.ToString(), ref msg);
+                lstResult = dbAccess.ExecuteToDictionary(inParams, ref outParams, sbInboxQuery.ToString(), ref msg);
             }
 
             return lstResult;
@@ -726,7 +726,7 @@ namespace SoldeVex.Mobile.Element
         {
             IDatabase dbHelper = DatabaseFactory.Create();
             DataConfigSection dataConfiguration = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccount = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
+            DbAccess dbAccess = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
 
             List<Dictionary<string, object>> lstResult = new List<Dictionary<string, object>>();
 
@@ -740,7 +740,7 @@ namespace SoldeVex.Mobile.Element
 
             var msg = string.Empty;
             var token = string.Empty;
-            var result = string.Empty;
+            var resultType = string.Empty;
             string _paramsString = string.Empty;
             _paramsString = _params;
             string[] entries = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
@@ -775,7 +775,7 @@ namespace SoldeVex.Mobile.Element
 
                     if (parts.Length == 2)
                     {
-                        result = parts[1];
+                        resultType = parts[1];
                     }
                 }
             }
@@ -806,7 +806,7 @@ namespace SoldeVex.Mobile.Element
 
             // Both branches require EmpIDAs to be the user. The second one catches requests raised
             // by someone else on the user's behalf.
-            if (result == "1")
+            if (resultType == "1")
             {
                 sbQuery.Clear();
                 sbQuery.Append(" SELECT DISTINCT runmain.RegID ");
@@ -823,9 +823,9 @@ namespace SoldeVex.Mobile.Element
 
                 var lstRunningDataOwnSelfMe = dbHelper.GetDataDictionaryByQuery(sbQuery.ToString(), ref msg);
 
-                foreach (var item3 in lstRunningDataOwnSelfMe)
+                foreach (var row in lstRunningDataOwnSelfMe)
                 {
-                    lstRunningID.Add(item3["RegID"].ToString());
+                    lstRunningID.Add(row["RegID"].ToString());
                 }
             }
             else
@@ -846,11 +846,11 @@ namespace SoldeVex.Mobile.Element
                 // positionApproval is used twice through {0}: once as the match value and once in
                 // the blank guard.
                 sbQuery.AppendFormat(" OR ( runapv.Position = '{0}' AND '{0}' != '' ) ", SqlLiteral(positionApproval.ToString()));
-                foreach (var item1 in lstRoleID)
+                foreach (var roleID in lstRoleID)
                 {
-                    if (!string.IsNullOrWhiteSpace(item1))
+                    if (!string.IsNullOrWhiteSpace(roleID))
                     {
-                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(item1));
+                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(roleID));
                     }
                 }
                 sbQuery.Append("                           ) ");
@@ -875,20 +875,20 @@ namespace SoldeVex.Mobile.Element
                 sbQuery.AppendFormat(" AND ( ( runapv.EmployeeID != '{0}' ", SqlLiteral(userLogin.emp_id));
                 sbQuery.AppendFormat("     AND '{0}' != '' ) ", SqlLiteral(userLogin.emp_id));
                 sbQuery.AppendFormat(" OR ( runapv.position = '{0}' AND '{0}' != '' ) ", SqlLiteral(positionApproval));
-                foreach (var item1 in lstRoleID)
+                foreach (var roleID in lstRoleID)
                 {
-                    if (!string.IsNullOrWhiteSpace(item1))
+                    if (!string.IsNullOrWhiteSpace(roleID))
                     {
-                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(item1));
+                        sbQuery.AppendFormat(" OR runapv.Groups = '{0}' ", SqlLiteral(roleID));
                     }
                 }
                 sbQuery.Append("                           ) ");
 
                 var lstRunningDataApproval = dbHelper.GetDataDictionaryByQuery(sbQuery.ToString(), ref msg);
 
-                foreach (var item2 in lstRunningDataApproval)
+                foreach (var row in lstRunningDataApproval)
                 {
-                    lstRunningID.Add(item2["RegID"].ToString());
+                    lstRunningID.Add(row["RegID"].ToString());
                 }
             }
 
@@ -981,9 +981,9 @@ namespace SoldeVex.Mobile.Element
                 sbOutboxQuery.Append(" AND ");
 
                 string idList = "";
-                foreach (var item3 in lstRunningID)
+                foreach (var regID in lstRunningID)
                 {
-                    idList = idList + "," + item3;
+                    idList = idList + "," + regID;
                 }
                 idList = idList.Substring(1, idList.Length - 1);
                 sbOutboxQuery.AppendFormat(" runmain.RegID IN ( {0} ) ", idList);
@@ -993,10 +993,10 @@ namespace SoldeVex.Mobile.Element
                 // The appended filter follows "AS Tbl" and therefore applies to the whole result.
                 var lstWhere = new List<WhereClause>();
                 lstWhere = DictionaryData.Instance.GetWhereClauseByString(_paramsString);
-                DbParameter[] paramz = new DbParameter[0];
+                DbParameter[] inParams = new DbParameter[0];
                 DbParameter[] outParams = new DbParameter[0];
                 string whereClause;
-                whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref paramz);
+                whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref inParams);
 
                 if (lstWhere.Count > 0)
                 {
@@ -1005,7 +1005,7 @@ namespace SoldeVex.Mobile.Element
 
                 sbOutboxQuery.Append(" ORDER BY RegID DESC ");
 
-                lstResult = dbAccount.ExecuteToDictionary(paramz, ref outParams, sbOutboxQuery.ToString(), ref msg);
+                lstResult = dbAccess.ExecuteToDictionary(inParams, ref outParams, sbOutboxQuery.ToString(), ref msg);
             }
 
             return lstResult;
@@ -1020,13 +1020,13 @@ namespace SoldeVex.Mobile.Element
         {
             IDatabase dbHelper = DatabaseFactory.Create();
             DataConfigSection dataConfiguration = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccount = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
+            DbAccess dbAccess = new DbAccess(dataConfiguration.DatabaseType, dataConfiguration.Server, dataConfiguration.Database, dataConfiguration.User, dataConfiguration.Password);
 
             List<Dictionary<string, object>> lstResult = new List<Dictionary<string, object>>();
 
             var datetimeNow = ES.DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             // Same leave flag as the inbox: "Y" only when PHRPA0018 has an active row today.
-            var result = "N";
+            var leaveFlag = "N";
             var msg = string.Empty;
 
             IWorkFlow WFSvc = new WorkFlowImplementation();
@@ -1104,7 +1104,7 @@ namespace SoldeVex.Mobile.Element
 
             if (lstCMD.Count() > 0)
             {
-                result = "Y";
+                leaveFlag = "Y";
             }
 
             var sbInboxQuery = new StringBuilder();
@@ -1180,7 +1180,7 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.Append("          FROM      PCMWFRUNMAIN ");
             sbInboxQuery.Append("          WHERE     RegID = runmain.RegID ");
             sbInboxQuery.Append("        ) AS EndDate , ");
-            sbInboxQuery.AppendFormat("        '{0}' AS leave ", result);
+            sbInboxQuery.AppendFormat("        '{0}' AS leave ", leaveFlag);
             // First branch: PIC queue rows of draft tasks, matched by user, employee, position or
             // group as in the inbox.
             sbInboxQuery.Append(" FROM   PCMWFRUNPIC AS runpic WITH ( NOLOCK ) , ");
@@ -1292,7 +1292,7 @@ namespace SoldeVex.Mobile.Element
             sbInboxQuery.Append("          FROM      PCMWFRUNMAIN ");
             sbInboxQuery.Append("          WHERE     RegID = runmain.RegID ");
             sbInboxQuery.Append("        ) AS EndDate , ");
-            sbInboxQuery.AppendFormat("        '{0}' AS leave ", result);
+            sbInboxQuery.AppendFormat("        '{0}' AS leave ", leaveFlag);
             sbInboxQuery.Append(" FROM   PCMWFRUNMAIN AS runmain WITH ( NOLOCK ) ,");
             sbInboxQuery.Append("        PCMWFRUNTASK AS runtask WITH ( NOLOCK ) , ");
             sbInboxQuery.Append("        PCMWFRUNBIZDATA AS rundata WITH ( NOLOCK ) , ");
@@ -1314,10 +1314,10 @@ namespace SoldeVex.Mobile.Element
 
             var lstWhere = new List<WhereClause>();
             lstWhere = DictionaryData.Instance.GetWhereClauseByString(_paramsString);
-            DbParameter[] paramz = new DbParameter[0];
+            DbParameter[] inParams = new DbParameter[0];
             DbParameter[] outParams = new DbParameter[0];
             string whereClause;
-            whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref paramz);
+            whereClause = dbHelper.ConstructSQLQueryWhereClause(lstWhere, ref inParams);
 
             if (lstWhere.Count > 0)
             {
@@ -1326,7 +1326,7 @@ namespace SoldeVex.Mobile.Element
 
             sbInboxQuery.Append(" ORDER BY RegID DESC ");
 
-            lstResult = dbAccount.ExecuteToDictionary(paramz, ref outParams, sbInboxQuery.ToString(), ref msg);
+            lstResult = dbAccess.ExecuteToDictionary(inParams, ref outParams, sbInboxQuery.ToString(), ref msg);
             return lstResult;
         }
 
