@@ -71,7 +71,6 @@ namespace SoldeVex.Mobile.Element
             WorkFlowInbox WFSvcInbox = new WorkFlowInbox();
 
             var token = string.Empty;
-            var type = "";
             string _paramsString = string.Empty;
 
             // _params is a comma-separated list of entries. Each entry is a name followed by [x]
@@ -142,13 +141,13 @@ namespace SoldeVex.Mobile.Element
             {
                 FieldName = "StartDate",
                 Operator = WhereClauseOperator.LesserThanOrEqual,
-                TargetValue = datetimeNow.ToString()
+                TargetValue = datetimeNow
             });
             whereClauseCmd.Add(new WhereClause()
             {
                 FieldName = "EndDate",
                 Operator = WhereClauseOperator.GreaterThanOrEqual,
-                TargetValue = datetimeNow.ToString()
+                TargetValue = datetimeNow
             });
             // Active rows today for the employee decide the leave flag. Only the count is used.
             var lstCMD = dbHelper.GetData("PHRPA0018", whereClauseCmd);
@@ -845,7 +844,7 @@ namespace SoldeVex.Mobile.Element
                 sbQuery.AppendFormat("      AND '{0}' != '' ) ", SqlLiteral(userLogin.emp_id));
                 // positionApproval is used twice through {0}: once as the match value and once in
                 // the blank guard.
-                sbQuery.AppendFormat(" OR ( runapv.Position = '{0}' AND '{0}' != '' ) ", SqlLiteral(positionApproval.ToString()));
+                sbQuery.AppendFormat(" OR ( runapv.Position = '{0}' AND '{0}' != '' ) ", SqlLiteral(positionApproval));
                 foreach (var roleID in lstRoleID)
                 {
                     if (!string.IsNullOrWhiteSpace(roleID))
@@ -1033,7 +1032,6 @@ namespace SoldeVex.Mobile.Element
             WorkFlowInbox WFSvcInbox = new WorkFlowInbox();
 
             var token = string.Empty;
-            var type = "";
             string _paramsString = string.Empty;
 
             string[] entries = _params.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
@@ -1092,13 +1090,13 @@ namespace SoldeVex.Mobile.Element
             {
                 FieldName = "StartDate",
                 Operator = WhereClauseOperator.LesserThanOrEqual,
-                TargetValue = datetimeNow.ToString()
+                TargetValue = datetimeNow
             });
             whereClauseCmd.Add(new WhereClause()
             {
                 FieldName = "EndDate",
                 Operator = WhereClauseOperator.GreaterThanOrEqual,
-                TargetValue = datetimeNow.ToString()
+                TargetValue = datetimeNow
             });
             var lstCMD = dbHelper.GetData("PHRPA0018", whereClauseCmd);
 
@@ -1343,9 +1341,9 @@ namespace SoldeVex.Mobile.Element
 
             // The N prefix makes the literal Unicode. Quotes are doubled so the value stays inside
             // the single-quoted literal.
-            string sbQuery = "EXEC dbo.GetTransItemByItemType @itemType=N'" + (_params ?? string.Empty).Replace("'", "''") + "'";
+            string query = "EXEC dbo.GetTransItemByItemType @itemType=N'" + (_params ?? string.Empty).Replace("'", "''") + "'";
 
-            var lstQuery = dbHelper.GetDataDictionaryByQuery(sbQuery.ToString(), ref msg);
+            var lstQuery = dbHelper.GetDataDictionaryByQuery(query, ref msg);
 
             if (lstQuery.Count() > 0)
             {
