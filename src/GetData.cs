@@ -186,10 +186,10 @@ namespace SoldeVex.Mobile.Element
                 Operator = WhereClauseOperator.Equal,
                 TargetValue = "MAILCOMMUNICATION"
             });
-            Dictionary<string, object> _result1 = db.GetData("PCMEPGENPARAM", whereClause).FirstOrDefault();
-            if (_result1 != null)
+            Dictionary<string, object> mailParameter = db.GetData("PCMEPGENPARAM", whereClause).FirstOrDefault();
+            if (mailParameter != null)
             {
-                var Val1 = _result1["Value1"].ToString();
+                var mailType = mailParameter["Value1"].ToString();
 
                 whereClause.Clear();
                 whereClause.Add(new WhereClause()
@@ -202,7 +202,7 @@ namespace SoldeVex.Mobile.Element
                 {
                     FieldName = "CommunicationType",
                     Operator = WhereClauseOperator.Equal,
-                    TargetValue = Val1
+                    TargetValue = mailType
                 });
                 whereClause.Add(new WhereClause()
                 {
@@ -417,7 +417,7 @@ namespace SoldeVex.Mobile.Element
         }
         public string GetPYControl(string EmpID,string Sdate)
         {
-            string ControlStatus = "";
+            string PayrollGroup = "";
             string PayrollControlStatus = "";
             List<WhereClause> where = new List<WhereClause>();
             where.Clear();
@@ -442,13 +442,13 @@ namespace SoldeVex.Mobile.Element
             Dictionary<string, object> _result = db.GetData("PHRPA0002", where).LastOrDefault();
             if (_result != null)
             {
-                ControlStatus = _result["PayrollGroup"].ToString();
+                PayrollGroup = _result["PayrollGroup"].ToString();
                 where.Clear();
                 where.Add(new WhereClause()
                 {
                     FieldName = "PayrollGroup",
                     Operator = WhereClauseOperator.Equal,
-                    TargetValue = ControlStatus
+                    TargetValue = PayrollGroup
                 });
 
                 Dictionary<string, object> result = db.GetData("PHRPYPGCTRL", where).LastOrDefault();
